@@ -22,7 +22,7 @@ namespace ZentaTec
 
         string MoreRecentVersionMessage { get; }
 
-        string LaunchPhotoInsightLabel { get; }
+        string LaunchNorraTiaLabel { get; }
 
         string InstallationCompleted { get; }
 

@@ -1,3 +1,5 @@
+[assembly: Microsoft.Tools.WindowsInstallerXml.Bootstrapper.BootstrapperApplication(typeof(ZentaTec.ManagedBA))]
+
 namespace ZentaTec
 {
     using System;
@@ -44,7 +46,7 @@ namespace ZentaTec
             // if the user launch the installed application
             if (vm.LaunchPhotoInsight == true)
             {
-                var path = Path.Combine(vm.DestinationPath, "PhotoInsight");
+                var path = Path.Combine(vm.DestinationPath, Program.ProductName);
                 var exePath = Path.ChangeExtension(path, "exe");
 
                 Process.Start(exePath);
@@ -256,6 +258,7 @@ namespace ZentaTec
 
                 // Download and Install VC++ 2019 Redist if need be
                 InstallVCRedist();
+                UnInstallPreviousVersion();
 
                 this.Bootstrapper.Engine.StringVariables["Destination"] = this.DestinationPath;
                 this.Bootstrapper.Engine.StringVariables["DesktopShortcut"] = this.CreateDesktopShortcut ? "yes" : "no";
@@ -353,7 +356,7 @@ namespace ZentaTec
                     // Reset the prevoius action type
                     this.SelectedAction = (int)ActionType.Install;
                 }
-                else if (e.PackageId.Contains("PhotoInsight"))
+                else if (e.PackageId.Contains(Program.InstallerBaseName))
                 {
                     if (e.State == PackageState.Present)
                     {
@@ -400,7 +403,7 @@ namespace ZentaTec
             /// <param name="e">The execute package argument</param>
             private void OnPackageBegin(object sender, ExecutePackageBeginEventArgs e)
             {
-                var packageInsightScriptPattern = "PhotoInsightSetup";
+                var packageInsightScriptPattern = Program.InstallerBaseName;
                 var packageId = e.PackageId;
 
                 if (packageId?.Contains(packageInsightScriptPattern) == true)
@@ -410,7 +413,7 @@ namespace ZentaTec
                         .Replace("_", ".")
                         .Trim('.');
 
-                    packageId = $"PhotoInsight {version}";
+                    packageId = $"{Program.ProductName} {version}";
                 }
 
                 this.CompleteMessage = packageId;
@@ -544,7 +547,7 @@ namespace ZentaTec
             /// <returns>Returns the product's version</returns>
             private Version ExtractVersionFromPackageId(string packageId)
             {
-                if (Version.TryParse(packageId.Substring("PhotoInsightSetup".Length + 1).Replace("_", "."), out var version))
+                if (Version.TryParse(packageId.Substring(Program.InstallerBaseName.Length + 1).Replace("_", "."), out var version))
                     return version;
 
                 return new Version(99, 9, 9);
