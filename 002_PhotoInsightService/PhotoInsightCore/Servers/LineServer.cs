@@ -14,6 +14,11 @@ namespace PhotoInsightCore.Servers
    {
       private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
+      /// <summary>
+      /// Held while a message is handled: one at a time, and none once stopped.
+      /// </summary>
+      protected readonly object Gate = new object();
+
       private readonly int port;
       private TcpListener listener;
 
@@ -30,12 +35,16 @@ namespace PhotoInsightCore.Servers
       }
 
       /// <summary>
-      /// No connection is taken, and no line handled, after this.
+      /// Waits for the message being handled; no connection is taken, and no line handled, after
+      /// this.
       /// </summary>
       public void Stop()
       {
-         listener?.Stop();
-         listener = null;
+         lock (Gate)
+         {
+            listener?.Stop();
+            listener = null;
+         }
       }
 
       protected abstract string Handle(string line);
@@ -65,19 +74,29 @@ namespace PhotoInsightCore.Servers
          using (var writer = new StreamWriter(client.GetStream()) { AutoFlush = true })
          {
             string line;
-            while ((line = reader.ReadLine()) != null && listener != null)
+            while ((line = reader.ReadLine()) != null)
             {
-               try
+               string reply = null;
+               lock (Gate)
                {
-                  var reply = Handle(line);
-                  if (reply != null)
+                  if (listener == null)
                   {
-                     writer.WriteLine(reply);
+                     return;
+                  }
+
+                  try
+                  {
+                     reply = Handle(line);
+                  }
+                  catch (Exception e)
+                  {
+                     Logger.Error(e, $"Message not handled: {line}");
                   }
                }
-               catch (Exception e)
+
+               if (reply != null)
                {
-                  Logger.Error(e, $"Message not handled: {line}");
+                  writer.WriteLine(reply);
                }
             }
          }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.Configuration;
+using System.Linq;
 using Newtonsoft.Json;
 using PhotoInsightCore.Interfaces;
 using PhotoInsightCore.Properties;
@@ -26,15 +27,18 @@ namespace PhotoInsightCore.Servers
       /// </summary>
       public void ResetSettings()
       {
-         foreach (SettingsProperty property in Settings.Default.Properties)
+         lock (Gate)
          {
-            if (property.Attributes[typeof(UserScopedSettingAttribute)] != null)
+            foreach (SettingsProperty property in Settings.Default.Properties)
             {
-               Settings.Default[property.Name] = new SettingsPropertyValue(property).PropertyValue;
+               if (property.Attributes[typeof(UserScopedSettingAttribute)] != null)
+               {
+                  Settings.Default[property.Name] = new SettingsPropertyValue(property).PropertyValue;
+               }
             }
-         }
 
-         Settings.Default.Save();
+            Settings.Default.Save();
+         }
       }
 
       protected override string Handle(string line)
@@ -81,10 +85,13 @@ namespace PhotoInsightCore.Servers
          return null;
       }
 
+      /// <summary>
+      /// Replaces the list rather than changing it, as the database may be reading it.
+      /// </summary>
       private static void Edit(string name, string value, bool add)
       {
-         var list = (StringCollection)Settings.Default[name];
-         list.Remove(value);
+         var list = new StringCollection();
+         list.AddRange(((StringCollection)Settings.Default[name]).Cast<string>().Where(x => x != value).ToArray());
          if (add)
          {
             list.Add(value);

@@ -21,11 +21,12 @@ namespace PhotoInsightCore.db
       }
 
       /// <summary>
-      /// Opens the database and applies the steps above its UserVersion, in order.
+      /// Opens the database, shared with the desktop app, and applies the steps above its
+      /// UserVersion, in order.
       /// </summary>
       public LiteDatabase Open()
       {
-         var database = new LiteDatabase(GetPath());
+         var database = new LiteDatabase(new ConnectionString { Filename = GetPath(), Connection = ConnectionType.Shared });
          try
          {
             foreach (var upgrader in upgraders.Where(x => x.Version > database.UserVersion))
