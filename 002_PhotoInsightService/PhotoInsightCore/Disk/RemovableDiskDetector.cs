@@ -14,31 +14,30 @@ namespace PhotoInsightCore.Disk
    public class RemovableDiskDetector : IRemovableDiskDetector
    {
       private readonly HashSet<string> seen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+      private string[] connected = new string[0];
       private Timer timer;
 
       public void Start()
       {
-         timer = new Timer(_ => Connected(), null, 0, 5000);
+         timer = new Timer(_ => Scan(), null, 0, 5000);
       }
 
       public bool IsDisconnected(string path)
       {
-         var connected = Connected();
          lock (seen)
          {
             return seen.Except(connected, StringComparer.OrdinalIgnoreCase).Any(x => path.StartsWith(x, StringComparison.OrdinalIgnoreCase));
          }
       }
 
-      private string[] Connected()
+      private void Scan()
       {
-         var connected = DriveInfo.GetDrives().Where(x => x.DriveType == DriveType.Removable && x.IsReady).Select(x => x.RootDirectory.FullName).ToArray();
+         var drives = DriveInfo.GetDrives().Where(x => x.DriveType == DriveType.Removable && x.IsReady).Select(x => x.RootDirectory.FullName).ToArray();
          lock (seen)
          {
-            seen.UnionWith(connected);
+            connected = drives;
+            seen.UnionWith(drives);
          }
-
-         return connected;
       }
    }
 }

@@ -35,6 +35,10 @@ namespace PhotoInsightCore.db
          fullUpdate = true;
       }
 
+      /// <summary>
+      /// Each operation takes the current MinimumImageSize, which the settings server may have
+      /// changed since the service started.
+      /// </summary>
       public void Update(DatabaseOperation operation)
       {
          minimumImageSize = Settings.Default.MinimumImageSize;
