@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using Microsoft.Win32;
 using Xunit;
 using ZentaTec;
 
@@ -129,7 +130,22 @@ namespace Tests
             viewModel.DestinationPath = "/opt/NorraTia";
             viewModel.CreateDesktopShortcut = true;
 
-            viewModel.InstallExecute();
+            // With the VC++ runtime installed, Install downloads nothing.
+            var uninstall = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall");
+            using (var runtime = uninstall.CreateSubKey("NorraTiaTestsVCRedist"))
+            {
+                runtime.SetValue("DisplayName", "Microsoft Visual C++ 2019 X64 Additional Runtime - 14.29.30133");
+                runtime.SetValue("DisplayVersion", "14.29.30133");
+            }
+
+            try
+            {
+                viewModel.InstallExecute();
+            }
+            finally
+            {
+                uninstall.DeleteSubKey("NorraTiaTestsVCRedist");
+            }
 
             Assert.True(engine.Done.Wait(60000));
             Assert.Equal(new[] { "Plan Install", "Apply" }, engine.Calls);
