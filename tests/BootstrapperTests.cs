@@ -25,6 +25,7 @@ namespace Tests
             public IBootstrapperApplication Application;
             public string PackageId;
             public PackageState PackageState;
+            public int PlanStatus;
             public int ApplyStatus;
 
             public void Detect(IntPtr hwndParent)
@@ -37,7 +38,7 @@ namespace Tests
             public void Plan(LaunchAction action)
             {
                 Calls.Add("Plan " + action);
-                Application.OnPlanComplete(0);
+                Application.OnPlanComplete(PlanStatus);
             }
 
             public void Apply(IntPtr hwndParent)
@@ -113,18 +114,25 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(0, "en-US", "Installation completed")]
-        [InlineData(-1, "fr-FR", "L'installation a échoué")]
-        public void InstallPlansAppliesAndReportsCompletion(int status, string culture, string completeMessage)
+        [InlineData(0, 0, "en-US", "Installation completed")]
+        [InlineData(0, -1, "fr-FR", "L'installation a échoué")]
+        [InlineData(-1, 0, "en-US", "Installation failed")]
+        public void InstallPlansAppliesAndReportsCompletion(int planStatus, int applyStatus, string culture, string completeMessage)
         {
-            var engine = new BurnEngine { PackageId = "NorraTiaSetup_1_0_0_0", PackageState = PackageState.Absent, ApplyStatus = status };
+            var engine = new BurnEngine { PackageId = "NorraTiaSetup_1_0_0_0", PackageState = PackageState.Absent, PlanStatus = planStatus, ApplyStatus = applyStatus };
             var viewModel = Start(engine, culture);
             var messages = new List<string>();
+            var completed = new ManualResetEventSlim();
             viewModel.PropertyChanged += (s, e) =>
             {
                 if (e.PropertyName == "CompleteMessage")
                 {
                     messages.Add(viewModel.CompleteMessage);
+                }
+
+                if (e.PropertyName == "IsCompleted")
+                {
+                    completed.Set();
                 }
             };
             viewModel.DestinationPath = "/opt/NorraTia";
@@ -147,11 +155,13 @@ namespace Tests
                 uninstall.DeleteSubKey("NorraTiaTestsVCRedist");
             }
 
-            Assert.True(engine.Done.Wait(60000));
-            Assert.Equal(new[] { "Plan Install", "Apply" }, engine.Calls);
+            // A failed plan is not applied, and completes as a failed apply.
+            Assert.True(completed.Wait(60000));
+            Assert.False(viewModel.IsBusy);
+            Assert.Equal(planStatus < 0 ? new[] { "Plan Install" } : new[] { "Plan Install", "Apply" }, engine.Calls);
             Assert.Equal("/opt/NorraTia", engine.Variables["Destination"]);
             Assert.Equal("yes", engine.Variables["DesktopShortcut"]);
-            Assert.Equal(new[] { "NorraTia 1.0.0.0", completeMessage }, messages);
+            Assert.Equal(planStatus < 0 ? new[] { completeMessage } : new[] { "NorraTia 1.0.0.0", completeMessage }, messages);
         }
     }
 }

@@ -70,6 +70,8 @@ namespace Tests
 
             var package = XDocument.Load(Path.Combine(output, "NorraTiaSetup_1.0.0.exe.wxs")).Descendants(Wix + "MsiPackage").Single();
             Assert.Equal("NorraTiaSetup_1_0_0_0", package.Attribute("Id").Value);
+            // The bundle brings the .NET Framework that the product is built for.
+            Assert.Equal("NetFx472Web", package.Parent.Element(Wix + "PackageGroupRef").Attribute("Id").Value);
             Assert.Equal(Path.Combine(output, "NorraTiaSetup_1.0.0.msi"), package.Attribute("SourceFile").Value);
             Assert.Equal(new[] { "DESTINATION=[Destination]", "DESKTOPSHORTCUT=[DesktopShortcut]" },
                 package.Elements(Wix + "MsiProperty").Select(x => x.Attribute("Name").Value + "=" + x.Attribute("Value").Value));

@@ -25,6 +25,10 @@ namespace ZentaTec
         /// </summary>
         protected override void Run()
         {
+            // The view model starts detection, so its end is awaited from here on
+            var detected = new System.Threading.ManualResetEventSlim();
+            this.DetectComplete += (s, e) => detected.Set();
+
             // Create the view model
             MainViewModel vm = new MainViewModel(this);
 
@@ -32,7 +36,13 @@ namespace ZentaTec
             if ((this.Command.Action == LaunchAction.Uninstall) &&
                 (RelationType.Upgrade == this.Command.Relation))
             {
+                // The engine plans on what it detected and drops what is queued after Quit,
+                // so the uninstall waits for detection, and Quit for its completion
+                var completed = new System.Threading.ManualResetEventSlim();
+                vm.PropertyChanged += (s, e) => { if (e.PropertyName == "IsCompleted") completed.Set(); };
+                detected.Wait();
                 vm.UninstallExecute();
+                completed.Wait();
                 this.Engine.Quit(0);
                 return;
             }
@@ -384,7 +394,7 @@ namespace ZentaTec
             }
 
             /// <summary>
-            /// Apply the plan once planning has succeeded
+            /// Apply the plan once planning has succeeded, else complete as a failed apply
             /// </summary>
             /// <param name="sender">Sender component</param>
             /// <param name="e">Argument containing the planning status</param>
@@ -393,6 +403,10 @@ namespace ZentaTec
                 if (e.Status >= 0)
                 {
                     this.Bootstrapper.Engine.Apply(IntPtr.Zero);
+                }
+                else
+                {
+                    this.OnApplyComplete(sender, new ApplyCompleteEventArgs(e.Status, ApplyRestart.None));
                 }
             }
 
@@ -514,8 +528,8 @@ namespace ZentaTec
             /// <returns></returns>
             private bool IsInstalled(string productName, Func<Version, bool> versionValidator, out Version version)
             {
-                var localMachine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-                var key = localMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall");
+                using var localMachine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                using var key = localMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall");
 
                 if (key != null)
                 {
@@ -525,6 +539,7 @@ namespace ZentaTec
                     {
                         var displayName = installedProgram.GetValue("DisplayName") as string;
                         var displayVersion = installedProgram.GetValue("DisplayVersion") as string;
+                        installedProgram.Close();
 
                         if (displayName?.Contains(productName) == true)
                         {

@@ -44,7 +44,7 @@ namespace ZentaTec
                     var norraTiaService = System.IO.Path.Combine(installPath, NorraTiaServiceExe);
                     if (System.IO.File.Exists(norraTiaService))
                     {
-                        var proc = new Process();
+                        using var proc = new Process();
                         proc.StartInfo = new ProcessStartInfo(norraTiaService, "--uninstall")
                         {
                             Verb = "runas",
@@ -52,6 +52,7 @@ namespace ZentaTec
                             RedirectStandardError = true
                         };
                         proc.Start();
+                        proc.StandardError.ReadToEnd();
                         // Waits with no timeout.
                         proc.WaitForExit();
                     }
@@ -74,7 +75,7 @@ namespace ZentaTec
             {
                 foreach (var proc in Process.GetProcessesByName(processName))
                 {
-                    var killProcess = new Process();
+                    using var killProcess = new Process();
                     killProcess.StartInfo = new ProcessStartInfo("taskkill", $" /F /PID {proc.Id}")
                     {
                         Verb = "runas"
@@ -113,6 +114,7 @@ namespace ZentaTec
                 return proc == null;
 
             proc.Kill();
+            proc.WaitForExit();
 
             return TryKillProcess(processName, processPath, retries-1);
         }

@@ -115,7 +115,7 @@ public class Program
             new Dir(@"%Desktop%",
                 new ExeFileShortcut(ProductName, Path.Combine("[INSTALLDIR]", "NorraTia.exe"), string.Empty) { Condition = new Condition("DESKTOPSHORTCUT=\"yes\"") , WorkingDirectory = "[INSTALLDIR]" }),
             // Add Custom Action to remove Service
-            new ElevatedManagedAction(NorraTiaServiceCustomAction.UnInstallService, Return.asyncWait, When.Before, Step.RemoveFiles, Condition.BeingUninstalled)
+            new ElevatedManagedAction(NorraTiaServiceCustomAction.UnInstallService, Return.check, When.Before, Step.RemoveFiles, Condition.BeingUninstalled)
         );
         project.GUID = new Guid(ProductId);
         // With the default strategy, a newer version replaces the installed one and an older
@@ -158,7 +158,7 @@ public class Program
         string msiId = (InstallerBaseName + "_" + version.ToString()).Replace(".", "_");
 
         var bundle = new Bundle(ProductName,
-            new PackageGroupRef("NetFx40Web"),
+            new PackageGroupRef("NetFx472Web"),
             new MsiPackage(project) 
             { 
                 Name = ProductName, 

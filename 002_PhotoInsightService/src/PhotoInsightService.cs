@@ -216,9 +216,10 @@ namespace PhotoInsightService
 
       protected override void OnStop()
       {
-         // The settings server stops first so that no change event starts new database work while
-         // the scheduler and database are disposed.
+         // The settings and licence servers stop first so that no change event starts new database
+         // work while the scheduler and database are disposed.
          settingsServer.Stop();
+         licenseServer.Stop();
          scheduler.Dispose();
          (database as IDisposable)?.Dispose();
       }
@@ -262,13 +263,14 @@ namespace PhotoInsightService
 
       private int PerformRecovery(object parameter)
       {
+         System.Timers.Timer timer = null;
          try
          {
             ApplicationRestartRecoveryManager.ApplicationRecoveryInProgress();
 
             // A 1000 ms auto-reset timer keeps pinging during the dump, well under the 5000 ms
             // limit.
-            var timer = new System.Timers.Timer(1000) {AutoReset = true};
+            timer = new System.Timers.Timer(1000) {AutoReset = true};
 
             timer.Elapsed += (s, e) => ApplicationRestartRecoveryManager.ApplicationRecoveryInProgress();
             timer.Start();
@@ -292,6 +294,7 @@ namespace PhotoInsightService
 
          finally
          {
+            timer?.Dispose();
             // Recovery is always reported finished, even when the dump or logging threw.
             ApplicationRestartRecoveryManager.ApplicationRecoveryFinished(true);
          }

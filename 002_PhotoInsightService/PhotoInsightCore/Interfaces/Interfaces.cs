@@ -52,6 +52,8 @@ namespace PhotoInsightCore.Interfaces
       event Action<LicenseMessage> LicenseChanged;
 
       void Start();
+
+      void Stop();
    }
 
    public interface IServiceServer
