@@ -46,7 +46,6 @@ namespace Tests
                 Calls.Add("Apply");
                 Application.OnExecutePackageBegin(PackageId, true);
                 Application.OnApplyComplete(ApplyStatus, ApplyRestart.None);
-                Done.Set();
             }
 
             public void Quit(int dwExitCode) => Calls.Add("Quit " + dwExitCode);
@@ -93,7 +92,6 @@ namespace Tests
             {
                 var viewModel = new ManagedBA.MainViewModel((BootstrapperApplication)engine.Application);
                 Assert.True(engine.Done.Wait(10000));
-                engine.Done.Reset();
                 return viewModel;
             }
             finally
