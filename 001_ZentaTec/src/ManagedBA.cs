@@ -63,7 +63,7 @@ namespace ZentaTec
             }
         }
 
-        #region RenderPartial
+        #region MainViewModel
 
         /// <summary>
         /// View model that handles the install and uninstall actions
@@ -77,9 +77,9 @@ namespace ZentaTec
 
             private ActionType initialActionType;
 
-            private bool isThinking;
+            private bool isBusy;
 
-            private string destinationPathuser;
+            private string destinationPath;
 
             private string errorMessage;
 
@@ -110,7 +110,7 @@ namespace ZentaTec
                 var destination = System.Environment.GetEnvironmentVariable("ProgramW6432");
                 this.DestinationPath = Path.Combine(destination, "PhotoInsight");
 
-                this.SelectedLanguage = System.Threading.Thread.CurrentThread.CurrentUICulture.Name.ToLower().StartsWith("fr") ? (ILocalization)new Localization_fr() : (ILocalization)new Localization_en();
+                this.SelectedLanguage = System.Threading.Thread.CurrentThread.CurrentUICulture.Name.ToLower().StartsWith("fr") ? new Localization_fr() : new Localization_en();
 
                 // Detect
                 System.Threading.Tasks.Task.Run(() => { this.Bootstrapper.Engine.Detect(); });
@@ -155,12 +155,12 @@ namespace ZentaTec
             {
                 get
                 {
-                    return this.destinationPathuser;
+                    return this.destinationPath;
                 }
 
                 set
                 {
-                    this.destinationPathuser = value;
+                    this.destinationPath = value;
                     OnPropertyChanged("DestinationPath");
                 }
             }
@@ -240,12 +240,12 @@ namespace ZentaTec
             {
                 get
                 {
-                    return this.isThinking;
+                    return this.isBusy;
                 }
 
                 private set
                 {
-                    this.isThinking = value;
+                    this.isBusy = value;
                     OnPropertyChanged("IsBusy");
                     OnPropertyChanged("IsAvailable");
                 }
@@ -281,7 +281,7 @@ namespace ZentaTec
             public void UninstallExecute()
             {
                 this.IsBusy = true;
-                this.SelectedAction = (int)LaunchAction.Uninstall;
+                this.SelectedAction = (int)ActionType.Exit;
                 this.OnPropertyChanged("SelectedAction");
                 this.Bootstrapper.Engine.Plan(LaunchAction.Uninstall);
             }
@@ -417,13 +417,12 @@ namespace ZentaTec
             /// <param name="e">The execute package argument</param>
             private void OnPackageBegin(object sender, ExecutePackageBeginEventArgs e)
             {
-                var packageInsightScriptPattern = Program.InstallerBaseName;
                 var packageId = e.PackageId;
 
-                if (packageId?.Contains(packageInsightScriptPattern) == true)
+                if (packageId?.Contains(Program.InstallerBaseName) == true)
                 {
                     var version = packageId
-                        .Replace(packageInsightScriptPattern + "_", string.Empty)
+                        .Replace(Program.InstallerBaseName + "_", string.Empty)
                         .Replace("_", ".")
                         .Trim('.');
 
@@ -456,7 +455,7 @@ namespace ZentaTec
 
                     if (!this.IsInstalled(VCRedistProductName, x => x >= minVersionRequired, out var _))
                     {                        
-                        var downloadLink = $"https://aka.ms/vs/16/release/vc_redist.x64.exe";
+                        var downloadLink = "https://aka.ms/vs/16/release/vc_redist.x64.exe";
                         var tempDirectoryPath = Path.Combine(Path.GetTempPath(), "ZentaTec_" + Path.GetRandomFileName());
 
                         if (Directory.Exists(tempDirectoryPath))
