@@ -241,9 +241,9 @@ namespace PhotoInsightService
       /// The work is queued without awaiting, so its exceptions reach only
       /// OnUnobservedTaskException. A settings change also restarts a scheduler that was stopped.
       /// </summary>
-      private void RunAsyncStartedIfNeeded(Action lambda)
+      private void RunAsyncStartedIfNeeded(Action action)
       {
-         Task.Run(() => lambda());
+         Task.Run(action);
 
          if (!scheduler.IsStarted)
          {

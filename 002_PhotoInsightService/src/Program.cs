@@ -35,7 +35,7 @@ namespace PhotoInsightService
             switch (string.Concat(args))
             {
                case "--start":
-                  Logger.Info($"{"Start PhotoInsight service v"}{version.ToString(3)}");
+                  Logger.Info($"Start PhotoInsight service v{version.ToString(3)}");
                   using (var controller = new ServiceController(Settings.Default.ServiceName))
                   {
                      controller.Start();
@@ -43,7 +43,7 @@ namespace PhotoInsightService
 
                   break;
                case "--install":
-                  Logger.Info($"{"Installing PhotoInsight service v"}{version.ToString(3)}");
+                  Logger.Info($"Installing PhotoInsight service v{version.ToString(3)}");
                   // The service is installed and then started right away.
                   ManagedInstallerClass.InstallHelper(new[] { Assembly.GetExecutingAssembly().Location });
 
@@ -53,7 +53,7 @@ namespace PhotoInsightService
                   }
                   break;
                case "--restart":
-                  Logger.Info($"{"Restart PhotoInsight service v"}{version.ToString(3)}");
+                  Logger.Info($"Restart PhotoInsight service v{version.ToString(3)}");
                   using (var controller = new ServiceController(Settings.Default.ServiceName))
                   {
                      controller.Stop();
@@ -67,7 +67,7 @@ namespace PhotoInsightService
                   // Everything is killed before uninstall, so the service files are not held by
                   // the running process.
                   KillEverythingProcess();
-                  Logger.Info($"{"Uninstall PhotoInsight service v"}{version.ToString(3)}");
+                  Logger.Info($"Uninstall PhotoInsight service v{version.ToString(3)}");
                   ManagedInstallerClass.InstallHelper(new[] { "/u", Assembly.GetExecutingAssembly().Location });
                   break;
                default:
