@@ -96,7 +96,8 @@ namespace PhotoInsightCore.db
                continue;
             }
 
-            if (!row.Checked || !File.Exists(row.Path) || !Qualifies(row.Path, new FileInfo(row.Path).Length))
+            var file = new FileInfo(row.Path);
+            if (!row.Checked || !file.Exists || !Qualifies(row.Path, file.Length))
             {
                images.Delete(row.Id);
                thumbnailCache.Remove(row.Path);
